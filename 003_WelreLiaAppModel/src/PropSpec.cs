@@ -11,8 +11,3 @@ public sealed record PropSpec(
     string? Hint = null,    // petunjuk kecil
     IReadOnlyList<PropOption>? Options = null,
     string? TableKey = null);
-
-/// <summary>
-/// Value is what gets stored in the component's props, while Label is only shown in the Inspector.
-/// </summary>
-public sealed record PropOption(string Value, string Label);
