@@ -70,6 +70,35 @@ public static class Values
         _ => null,
     };
 
+    /// <summary>
+    /// Satu-satunya konversi nilai ke tipe kolom: number/money → decimal, integer → long,
+    /// bool → bool, date/datetime → DateTime, lainnya → string. Kosong → null.
+    /// </summary>
+    public static object? Normalize(string type, object? value)
+    {
+        var v = value is JsonElement e ? FromJson(e) : value;
+        if (v is null or DBNull) return null;
+        if (v is string blank && string.IsNullOrWhiteSpace(blank) && type is not ("text" or "longtext")) return null;
+        switch (type)
+        {
+            case "number":
+            case "money":
+                return v is string n ? ParseDecimal(n) : Convert.ToDecimal(v, CultureInfo.InvariantCulture);
+            case "integer":
+                return v is string i ? (long)Math.Round(ParseDecimal(i)!.Value) : Convert.ToInt64(v, CultureInfo.InvariantCulture);
+            case "bool":
+                return v is string b
+                    ? b.Trim().ToLowerInvariant() is "true" or "1" or "ya" or "yes"
+                    : v is bool flag ? flag : Convert.ToInt64(v, CultureInfo.InvariantCulture) != 0;
+            case "date":
+                return ToDate(v)?.Date;
+            case "datetime":
+                return ToDate(v);
+            default:
+                return v as string ?? Convert.ToString(v, CultureInfo.InvariantCulture);
+        }
+    }
+
     /// <summary>Format nilai untuk disimpan sebagai teks di SQLite.</summary>
     public static object? ToStorableText(string type, object? v)
     {
