@@ -24,6 +24,8 @@ public static class DataStoreFactory
                 var my = new MySqlConnectionStringBuilder { Server = db.Host, Database = db.Database, UserID = db.User, Password = db.Password };
                 if (db.Port > 0) my.Port = (uint)db.Port;
                 return new SqlDataStore(db, () => new MySqlConnection(my.ToString()));
+            case DbKinds.Cloud:
+                return new CloudDataStore(app, api);
             default:
                 throw new DataStoreException($"Jenis database '{db.Kind}' tidak dikenal.");
         }
