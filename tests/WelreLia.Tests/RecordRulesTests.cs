@@ -1,7 +1,6 @@
 using System.Text.Json;
 using WelreLia.AppData;
 using WelreLia.AppModel;
-using Record = WelreLia.AppData.Record;
 
 namespace WelreLia.Tests;
 
