@@ -82,7 +82,7 @@ public static class ControlFactory
         var panel = new DockPanel { LastChildFill = true };
         if (c.Has("caption"))
         {
-            var label = Ui.Text(c.P("caption"), 12, bold: true, Ui.Res("Muted"), top: 4);
+            var label = Ui.Text(c.P("caption"), 12, bold: true, Ui.Res("Muted"), bottom: 4);
             DockPanel.SetDock(label, Dock.Top);
             panel.Children.Add(label);
         }
