@@ -5,7 +5,7 @@ public interface ISecretProtector
 {
     string Protect(string plain);
     /// <summary>
-    /// Reverses Protect.
+    /// Reverses Protect; null when the value cannot be opened (another user or computer, or damaged).
     /// </summary>
-    string Unprotect(string protectedValue);
+    string? Unprotect(string protectedValue);
 }
