@@ -206,9 +206,9 @@ public static class Ui
             Margin = new Thickness(0, 0, 0, bottom),
         };
 
-    public static Button Btn(string text, RoutedEventHandler click, string? style = null, string? tooltip = null)
+    public static Button Btn(string text, RoutedEventHandler click, string? style = null, string? hint = null)
     {
-        var button = new Button { Content = text, ToolTip = tooltip, Margin = new Thickness(0, 0, 8, 0) };
+        var button = new Button { Content = text, ToolTip = hint, Margin = new Thickness(0, 0, 8, 0) };
         // An unknown style key leaves the default button style instead of failing.
         if (style is not null && StyleRes(style) is { } s) button.Style = s;
         button.Click += click;

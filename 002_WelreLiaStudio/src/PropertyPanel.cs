@@ -74,7 +74,7 @@ public sealed class PropertyPanel : StackPanel
             geo.ColumnDefinitions.Add(new ColumnDefinition());
             if (i < 3) geo.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(6) });
         }
-        var fields = new[]
+        var fields = new (string, Func<double>, Action<double>)[]
         {
             ("X", () => c.X, new Action<double>(v => c.X = Math.Max(0, v))),
             ("Y", () => c.Y, new Action<double>(v => c.Y = Math.Max(0, v))),
@@ -221,7 +221,7 @@ public sealed class PropertyPanel : StackPanel
     {
         switch (p.Kind)
         {
-            case PropKind.Dropdown:
+            case PropKind.Select:
             {
                 var combo = new ComboBox();
                 foreach (var o in p.Options ?? [])
@@ -230,20 +230,20 @@ public sealed class PropertyPanel : StackPanel
                 combo.SelectionChanged += (_, _) =>
                 {
                     beforeChange();
-                    // A Dropdown value can change which other properties apply, so the panel is
+                    // A Select value can change which other properties apply, so the panel is
                     // rebuilt after each pick.
                     Set((combo.SelectedItem as ComboBoxItem)?.Tag as string ?? "");
                     rebuild();
                 };
                 return Ui.Field(p.Label, combo, p.Hint);
             }
-            case PropKind.Toggle:
+            case PropKind.Bool:
             {
                 var chk = new CheckBox { Content = p.Label, IsChecked = c.P(p.Key) == "yes", Margin = new Thickness(0, 0, 0, 10) };
                 chk.Click += (_, _) => { beforeChange(); Set(chk.IsChecked == true ? "yes" : "no"); };
                 return chk;
             }
-            case PropKind.ScreenRef:
+            case PropKind.Screen:
             {
                 var combo = new ComboBox();
                 combo.Items.Add(new ComboBoxItem { Content = "(pilih layar)", Tag = "" });
@@ -253,11 +253,11 @@ public sealed class PropertyPanel : StackPanel
                 combo.SelectionChanged += (_, _) => { beforeChange(); Set((combo.SelectedItem as ComboBoxItem)?.Tag as string ?? ""); };
                 return Ui.Field(p.Label, combo, p.Hint);
             }
-            case PropKind.TableRef:
-            case PropKind.ColumnRef:
-            case PropKind.ListColumnsRef:
+            case PropKind.Table:
+            case PropKind.Column:
+            case PropKind.Columns:
             {
-                if (p.Kind == PropKind.TableRef)
+                if (p.Kind == PropKind.Table)
                 {
                     var combo = new ComboBox();
                     combo.Items.Add(new ComboBoxItem { Content = "(tabel layar)", Tag = "" });
@@ -269,7 +269,7 @@ public sealed class PropertyPanel : StackPanel
                     combo.SelectionChanged += (_, _) => { beforeChange(); Set((combo.SelectedItem as ComboBoxItem)?.Tag as string ?? ""); rebuild(); };
                     return Ui.Field(p.Label, combo, p.Hint);
                 }
-                if (p.Kind == PropKind.ColumnRef)
+                if (p.Kind == PropKind.Column)
                 {
                     var combo = new ComboBox();
                     combo.Items.Add(new ComboBoxItem { Content = table is null ? "(layar belum punya tabel)" : "(tidak ada)", Tag = "" });
@@ -303,7 +303,7 @@ public sealed class PropertyPanel : StackPanel
                     };
                     return Ui.Field(p.Label, combo, p.Hint);
                 }
-                // ListColumnsRef: beberapa kolom bisa dipilih
+                // Columns: beberapa kolom bisa dipilih
                 var wrap = new WrapPanel();
                 // Stored as a comma list and compared case-insensitively, so names that differ
                 // from the table only in case still show as ticked.
@@ -355,7 +355,7 @@ public sealed class PropertyPanel : StackPanel
             }
             default:
             {
-                var multi = p.Kind == PropKind.Text;
+                var multi = p.Kind == PropKind.LongText;
                 var tb = new TextBox { Text = c.P(p.Key) };
                 if (multi)
                 {

@@ -59,7 +59,7 @@ public sealed class TablesWindow : Window
         tableBar.Children.Add(Ui.Btn("Hapus", (_, _) => RemoveTable(), "BtnDanger"));
         DockPanel.SetDock(tableBar, Dock.Bottom);
         left.Children.Add(tableBar);
-        var lbl = Ui.Text("Tabel", size: 15, bold: true, top: 8);
+        var lbl = Ui.Text("Tabel", size: 15, bold: true, bottom: 8);
         DockPanel.SetDock(lbl, Dock.Top);
         left.Children.Add(lbl);
         list.ItemsSource = tables;
@@ -94,8 +94,8 @@ public sealed class TablesWindow : Window
 
         var cols = new WrapPanel { Margin = new Thickness(0, 0, 0, 8) };
         cols.Children.Add(Ui.Btn("+ Kolom", (_, _) => AddColumn()));
-        cols.Children.Add(Ui.Btn("↑", (_, _) => MoveColumn(-1), tip: "Naikkan"));
-        cols.Children.Add(Ui.Btn("↓", (_, _) => MoveColumn(1), tip: "Turunkan"));
+        cols.Children.Add(Ui.Btn("↑", (_, _) => MoveColumn(-1), hint: "Naikkan"));
+        cols.Children.Add(Ui.Btn("↓", (_, _) => MoveColumn(1), hint: "Turunkan"));
         cols.Children.Add(Ui.Btn("Hapus kolom", (_, _) => RemoveColumn(), "BtnDanger"));
         right.Children.Add(cols);
         BuildColumns();
