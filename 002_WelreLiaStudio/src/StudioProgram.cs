@@ -1,0 +1,60 @@
+using System.Windows;
+using WelreLia.AppData;
+using WelreLia.AppRuntime;
+
+namespace WelreLia.Studio;
+
+/// <summary>
+/// WelreLia Studio — pembuat aplikasi. Jendela awal memilih aplikasi (templat, file, atau
+/// WelreLia Cloud), lalu jendela desain membukanya; menutup jendela desain menutup Studio.
+/// </summary>
+public static class StudioProgram
+{
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        var app = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+        Ui.ApplyTheme(app);
+        app.DispatcherUnhandledException += (_, e) =>
+        {
+            Ui.Error(null, $"Terjadi galat tak terduga:\n{e.Exception.Message}", "WelreLia Studio");
+            e.Handled = true;
+        };
+
+        var config = LocalStore.LoadConfig();
+        var api = new WelreLiaApi(config.ApiBaseUrl);
+        if (config.ProtectedToken is { } blob && LocalStore.Protector.Unprotect(blob) is { } token)
+            api.UseToken(token, config.FullName);
+
+        Task<bool> LoginAsync()
+        {
+            var login = new LoginWindow(api, LocalStore.LoadConfig().Email, "Masuk untuk menyimpan dan membuka aplikasi di WelreLia Cloud.");
+            if (login.ShowDialog() != true) return Task.FromResult(false);
+            // Read again: the designer adds recent files to the saved config meanwhile.
+            var saved = LocalStore.LoadConfig();
+            saved.Email = login.Email;
+            saved.FullName = api.FullName;
+            saved.ProtectedToken = login.Remember && api.Token != null ? LocalStore.Protector.Protect(api.Token) : null;
+            LocalStore.SaveConfig(saved);
+            return Task.FromResult(true);
+        }
+
+        app.Startup += (_, _) =>
+        {
+            var start = new StartWindow(api, LoginAsync);
+            var doc = args.FirstOrDefault(File.Exists) is { } path ? start.Open(path) : null;
+            if (doc is null && start.ShowDialog() == true) doc = start.Document;
+            if (doc is null)
+            {
+                app.Shutdown();
+                return;
+            }
+
+            var designer = new DesignerWindow(doc, api, LoginAsync);
+            app.MainWindow = designer;
+            app.ShutdownMode = ShutdownMode.OnMainWindowClose;
+            designer.Show();
+        };
+        app.Run();
+    }
+}
