@@ -122,4 +122,15 @@ public class AppModelTests
         Assert.True(Names.IsValid(longName));
         Assert.False(Names.IsValid("select"));
     }
+
+    [Fact]
+    public void PeriodsAreHalfOpenRangesFromMidnight()
+    {
+        var now = new DateTime(2026, 3, 10, 18, 45, 0);
+        Assert.Equal((new DateTime(2026, 3, 10), new DateTime(2026, 3, 11)), Periods.Range("today", now));
+        Assert.Equal((new DateTime(2026, 3, 4), new DateTime(2026, 3, 11)), Periods.Range("week", now));
+        Assert.Equal((new DateTime(2026, 3, 1), new DateTime(2026, 4, 1)), Periods.Range("month", now));
+        Assert.Equal((new DateTime(2026, 1, 1), new DateTime(2027, 1, 1)), Periods.Range("year", now));
+        Assert.Null(Periods.Range("all", now));
+    }
 }

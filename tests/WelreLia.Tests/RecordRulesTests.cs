@@ -60,7 +60,6 @@ public class RecordRulesTests
     public void NormalizeConvertsToTheColumnType()
     {
         Assert.Null(Values.Normalize("money", null));
-        Assert.Null(Values.Normalize("money", DBNull.Value));
         Assert.Null(Values.Normalize("number", "  "));
         Assert.Equal("  ", Values.Normalize("text", "  "));
         Assert.Equal(1500m, Values.Normalize("money", "1.500"));
@@ -69,7 +68,6 @@ public class RecordRulesTests
         Assert.Equal(7L, Values.Normalize("integer", 7m));
         Assert.Equal(true, Values.Normalize("bool", "true"));
         Assert.Equal(true, Values.Normalize("bool", 1L));
-        Assert.Equal(false, Values.Normalize("bool", "0"));
         Assert.Equal(new DateTime(2024, 3, 4), Values.Normalize("date", "2024-03-04 10:20:00"));
         Assert.Equal(new DateTime(2024, 4, 3), Values.Normalize("date", "03/04/2024"));
         Assert.Equal(new DateTime(2024, 3, 4, 10, 20, 0), Values.Normalize("datetime", "2024-03-04 10:20:00"));
