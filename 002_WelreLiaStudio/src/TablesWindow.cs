@@ -326,10 +326,10 @@ public sealed class TablesWindow : Window
                 Default = string.IsNullOrWhiteSpace(c.Default) ? null : c.Default.Trim(),
             }).ToList()
         }).ToList();
-        // Validation runs on a throwaway schema holding only the edited tables plus one
-        // placeholder screen, so screen-related rules do not report an empty app; the real schema
-        // is untouched until the dialog succeeds.
-        var probe = new AppSchema { Tables = result, Screens = { new ScreenDef { Id = "cek", Title = "cek" } } };
+        // Validation runs on a throwaway schema holding only the edited tables plus a placeholder
+        // name and screen, so app- and screen-related rules do not report an empty app; the real
+        // schema is untouched until the dialog succeeds.
+        var probe = new AppSchema { Name = "cek", Tables = result, Screens = { new ScreenDef { Id = "cek", Title = "cek" } } };
         var problems = AppValidator.Validate(probe);
         if (problems.Count > 0)
         {
