@@ -307,7 +307,11 @@ public sealed class DesignerWindow : Window
         var screen = App.Screen(screenId);
         if (screen != null)
         {
+            // ReloadScreen follows an edit typed into the property panel, so the panel is not
+            // rebuilt by the reload: that would throw away the box under the user's cursor.
+            surface.SelectionChanged -= ShowProperties;
             surface.Load(App, screen, selectedId);
+            surface.SelectionChanged += ShowProperties;
         }
 
         appTitle.Text = App.Name + (doc.Dirty ? " •" : "");
