@@ -48,7 +48,7 @@ public sealed class DesignerWindow : Window
         var bar = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(12, 8, 12, 8) };
         bar.Children.Add(Ui.Logo(28));
         bar.Children.Add(appTitle);
-        bar.Children.Add(Ui.Btn("Simpan", async (_, _) => await SaveAsync(), hint: "Ctrl+S"));
+        bar.Children.Add(Ui.Btn("Simpan", async (_, _) => await SaveAsync(), hint: "Ctrl+S; simpan sebagai file lain: Ctrl+Shift+S"));
         bar.Children.Add(Ui.Btn("Simpan ke Cloud", async (_, _) => await SaveCloudAsync(), hint: "Simpan ke akun WelreLia agar bisa dibuka di komputer lain"));
         undoBtn = Ui.Btn("↶", (_, _) => Undo(), hint: "Urungkan (Ctrl+Z)");
         redoBtn = Ui.Btn("↷", (_, _) => Redo(), hint: "Ulangi (Ctrl+Y)");
@@ -618,7 +618,8 @@ public sealed class DesignerWindow : Window
         if (ctrl && e.Key == Key.S)
         {
             e.Handled = true;
-            await SaveAsync();
+            // Ctrl+Shift+S is Save As.
+            await SaveAsync((Keyboard.Modifiers & ModifierKeys.Shift) != 0);
             return;
         }
 
@@ -648,6 +649,14 @@ public sealed class DesignerWindow : Window
             return;
         }
 
+        // Pasting needs no selection, so a control copied on one screen can be pasted on another.
+        if (ctrl && e.Key == Key.V && clipboard != null)
+        {
+            e.Handled = true;
+            Paste(clipboard, 16);
+            return;
+        }
+
         if (surface.Selected is not { } selected)
         {
             return;
@@ -668,9 +677,6 @@ public sealed class DesignerWindow : Window
                 // The clipboard is a static field, so a copied control can be pasted into another
                 // designer window in the same process, but not into other programs.
                 if (ctrl) { e.Handled = true; clipboard = JsonSerializer.Serialize(selected, AppJson.Options); SetStatus("Komponen disalin."); }
-                break;
-            case Key.V:
-                if (ctrl && clipboard != null) { e.Handled = true; Paste(clipboard, 16); }
                 break;
             case Key.Left:
                 e.Handled = true;
@@ -908,15 +914,15 @@ public sealed class DesignerWindow : Window
         else if (result == MessageBoxResult.Yes)
         {
             // Closing cannot wait for the async save, so the close is always cancelled first; a
-            // second Close() runs only after a successful save, and clearing Dirty lets that
-            // second pass return at once.
+            // second Close() runs only after a successful save, once this Closing event has
+            // ended, and clearing Dirty lets that second pass return at once.
             e.Cancel = true;
             if (await SaveAsync())
             {
                 // Without this reset, the second Close() would ask the same question again and
                 // loop.
                 doc.Dirty = false;
-                Close();
+                _ = Dispatcher.InvokeAsync(Close);
             }
         }
     }

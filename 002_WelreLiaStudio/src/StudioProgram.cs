@@ -42,7 +42,7 @@ public static class StudioProgram
         app.Startup += (_, _) =>
         {
             var start = new StartWindow(api, LoginAsync);
-            var doc = args.FirstOrDefault(File.Exists) is { } path ? start.Open(path) : null;
+            var doc = args.FirstOrDefault(File.Exists) is { } path ? start.Open(Path.GetFullPath(path)) : null;
             if (doc is null && start.ShowDialog() == true) doc = start.Document;
             if (doc is null)
             {

@@ -39,6 +39,7 @@ public class AppModelTests
     public void AFileThatIsNotAnAppIsRefused()
     {
         Assert.Throws<InvalidDataException>(() => AppJson.Deserialize("null"));
+        Assert.Throws<InvalidDataException>(() => AppJson.Deserialize("{\"nama\": \"bukan aplikasi\"}"));
         Assert.ThrowsAny<JsonException>(() => AppJson.Deserialize("[1, 2]"));
         Assert.ThrowsAny<JsonException>(() => AppJson.Deserialize("bukan json"));
     }
