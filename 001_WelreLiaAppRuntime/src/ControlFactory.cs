@@ -43,7 +43,7 @@ public static class ControlFactory
             "checkbox" => Check(c, live, ink),
             "button" => ButtonEl(c, primary, live),
             "grid" => Grid(app, screen, c, live),
-            "stat" => Stat(app, c, live, primary),
+            "stat" => Stat(app, screen, c, live, primary),
             "image" => ImageEl(c, live),
             "panel" => new Border
             {
@@ -313,7 +313,9 @@ public static class ControlFactory
                 ? picked.Select(table.Column).Where(x => x is not null).Select(x => x!).ToList()
                 : table.Columns.ToList();
 
-        var dg = new DataGrid { CanUserSortColumns = true, CanUserResizeColumns = true };
+        // Only the chosen columns are shown, and rows are only listed: records change through the
+        // screen's form, so the grid is read-only and generates no columns of its own.
+        var dg = new DataGrid { AutoGenerateColumns = false, IsReadOnly = true, CanUserAddRows = false, CanUserSortColumns = true, CanUserResizeColumns = true };
         foreach (var col in cols) dg.Columns.Add(Column(col));
 
         // pencarian
@@ -347,7 +349,7 @@ public static class ControlFactory
 
         var data = new DataTable();
         // The hidden "id" column carries the record key for selection; it has no grid column
-        // because AutoGenerateColumns is never relied on for it.
+        // because AutoGenerateColumns is off.
         data.Columns.Add("id", typeof(long));
         // Cell types follow the column type so sorting and the StringFormat in Column work on
         // numbers and dates rather than on text.
@@ -489,7 +491,7 @@ public static class ControlFactory
 
     // -------------------------- Kartu statistik -------------------------
 
-    private static FrameworkElement Stat(AppSchema app, ControlDef c, ScreenController? live, System.Windows.Media.Brush primary)
+    private static FrameworkElement Stat(AppSchema app, ScreenDef screen, ControlDef c, ScreenController? live, System.Windows.Media.Brush primary)
     {
         var accent = Ui.Brush(c.P("color"), primary);
         var money = c.P("format") == "money";
@@ -524,7 +526,8 @@ public static class ControlFactory
             },
         };
 
-        var table = app.Table(c.P("table"));
+        // As in the grid, the card's own table setting wins, and the screen's table is the fallback.
+        var table = app.Table(c.P("table")) ?? app.Table(screen.Table);
         if (live is not null && table is not null)
             live.RegisterRefresh(async () =>
             {
