@@ -147,7 +147,7 @@ public static class Ui
                 // A missing file yields null instead of an exception, matching the other unusable
                 // cases.
                 if (!File.Exists(path)) return null;
-                img.UriSource = new Uri(path);
+                img.UriSource = new Uri(System.IO.Path.GetFullPath(path));
             }
 
             img.EndInit();
