@@ -790,9 +790,10 @@ public sealed class DesignerWindow : Window
             appTitle.Text = App.Name;
             SetStatus("Tersimpan di WelreLia Cloud. Bisa dibuka dari Studio di komputer lain.");
         }
-        catch (ApiException ex)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or ApiException)
         {
-            Ui.Error(this, ex.Message);
+            // The cloud copy may be saved already when the local file cannot be written.
+            Ui.Error(this, ex is ApiException ? ex.Message : "Gagal menyimpan: " + ex.Message);
         }
     }
 

@@ -74,7 +74,7 @@ public static class ExportService
 
         File.WriteAllText(Path.Combine(target, "BACA SAYA.txt"),
             app.Name + "\r\n" +
-            "Dibuat dengan WelreLia Studio.\r\n\r\n" + note.ToString().Replace("\n", "\r\n") +
+            "Dibuat dengan WelreLia Studio.\r\n\r\n" + note.ToString().ReplaceLineEndings("\r\n") +
             "\r\nSalin seluruh folder ini ke komputer kasir/karyawan (Windows 10/11).\r\n" +
             "Bila memakai SQLite, cadangkan file data.db secara berkala.\r\n");
 
