@@ -41,19 +41,29 @@ public static class StudioProgram
 
         app.Startup += (_, _) =>
         {
-            var start = new StartWindow(api, LoginAsync);
-            var doc = args.FirstOrDefault(File.Exists) is { } path ? start.Open(Path.GetFullPath(path)) : null;
-            if (doc is null && start.ShowDialog() == true) doc = start.Document;
-            if (doc is null)
+            try
             {
-                app.Shutdown();
-                return;
-            }
+                var start = new StartWindow(api, LoginAsync);
+                var doc = args.FirstOrDefault(File.Exists) is { } path ? start.Open(Path.GetFullPath(path)) : null;
+                if (doc is null && start.ShowDialog() == true) doc = start.Document;
+                if (doc is null)
+                {
+                    app.Shutdown();
+                    return;
+                }
 
-            var designer = new DesignerWindow(doc, api, LoginAsync);
-            app.MainWindow = designer;
-            app.ShutdownMode = ShutdownMode.OnMainWindowClose;
-            designer.Show();
+                var designer = new DesignerWindow(doc, api, LoginAsync);
+                app.MainWindow = designer;
+                app.ShutdownMode = ShutdownMode.OnMainWindowClose;
+                designer.Show();
+            }
+            catch (Exception ex)
+            {
+                // A failed start leaves no window, and explicit shutdown would keep the process
+                // running unseen, so the error is shown and the process ends.
+                Ui.Error(null, $"Terjadi galat tak terduga:\n{ex.Message}", "WelreLia Studio");
+                app.Shutdown();
+            }
         };
         app.Run();
     }

@@ -34,7 +34,17 @@ public static class Program
         };
         app.Startup += async (_, _) =>
         {
-            if (!await StartAsync(app, args)) app.Shutdown();
+            try
+            {
+                if (!await StartAsync(app, args)) app.Shutdown();
+            }
+            catch (Exception ex)
+            {
+                // A failed start leaves no window, and explicit shutdown would keep the process
+                // running unseen, so the error is shown and the process ends.
+                Ui.Error(null, $"Terjadi galat tak terduga:\n{ex.Message}", "WelreLia Player");
+                app.Shutdown();
+            }
         };
         app.Run();
     }
