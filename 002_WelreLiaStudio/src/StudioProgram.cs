@@ -15,9 +15,10 @@ public static class StudioProgram
     {
         var app = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
         Ui.ApplyTheme(app);
+        void ShowError(Exception ex) => Ui.Error(null, $"Terjadi galat tak terduga:\n{ex.Message}", "WelreLia Studio");
         app.DispatcherUnhandledException += (_, e) =>
         {
-            Ui.Error(null, $"Terjadi galat tak terduga:\n{e.Exception.Message}", "WelreLia Studio");
+            ShowError(e.Exception);
             e.Handled = true;
         };
 
@@ -61,7 +62,7 @@ public static class StudioProgram
             {
                 // A failed start leaves no window, and explicit shutdown would keep the process
                 // running unseen, so the error is shown and the process ends.
-                Ui.Error(null, $"Terjadi galat tak terduga:\n{ex.Message}", "WelreLia Studio");
+                ShowError(ex);
                 app.Shutdown();
             }
         };

@@ -25,9 +25,10 @@ public static class Program
         // app window is shown.
         var app = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
         Ui.ApplyTheme(app);
+        void ShowError(Exception ex) => Ui.Error(null, $"Terjadi galat tak terduga:\n{ex.Message}", "WelreLia Player");
         app.DispatcherUnhandledException += (_, e) =>
         {
-            Ui.Error(null, $"Terjadi galat tak terduga:\n{e.Exception.Message}", "WelreLia Player");
+            ShowError(e.Exception);
             // Marking the exception handled keeps the process running after the error message
             // instead of terminating.
             e.Handled = true;
@@ -42,7 +43,7 @@ public static class Program
             {
                 // A failed start leaves no window, and explicit shutdown would keep the process
                 // running unseen, so the error is shown and the process ends.
-                Ui.Error(null, $"Terjadi galat tak terduga:\n{ex.Message}", "WelreLia Player");
+                ShowError(ex);
                 app.Shutdown();
             }
         };
