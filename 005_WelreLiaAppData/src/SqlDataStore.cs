@@ -20,30 +20,16 @@ public sealed class SqlDataStore : IDataStore
         dialect = SqlDialect.For(this.settings.Kind);
     }
 
-    public string Description
-    {
-        get
-        {
-            return settings.Describe();
-        }
-    }
+    public string Description => settings.Describe();
 
     public async Task TestAsync(CancellationToken ct = default)
     {
         await RunAsync(async c =>
         {
-            var cmd = c.CreateCommand();
-            try
-            {
-                cmd.CommandText = "SELECT 1";
-                await cmd.ExecuteScalarAsync(ct);
-                return 0;
-            }
-            finally
-            {
-                if (cmd != null)
-                    await cmd.DisposeAsync();
-            }
+            await using var cmd = c.CreateCommand();
+            cmd.CommandText = "SELECT 1";
+            await cmd.ExecuteScalarAsync(ct);
+            return 0;
         }, "Tidak bisa terhubung ke database", ct);
     }
 
@@ -52,33 +38,19 @@ public sealed class SqlDataStore : IDataStore
         return RunAsync<IReadOnlyList<string>>(async c =>
         {
             var changes = new List<string>();
-            foreach (DataTableDef t in app.Tables)
+            foreach (var t in app.Tables)
             {
                 var name = settings.TableName(t);
                 // Names are compared case-insensitively, so a column differing only in case is not
                 // added again.
                 var existing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                var cmd = Cmd(c, dialect.ExistingColumns(name), ("t", name));
-                try
+                await using (var cmd = Cmd(c, dialect.ExistingColumns(name), ("t", name)))
+                await using (var rd = await cmd.ExecuteReaderAsync(ct))
                 {
-                    var rd = await cmd.ExecuteReaderAsync(ct);
-                    try
+                    while (await rd.ReadAsync(ct))
                     {
-                        while (await rd.ReadAsync(ct))
-                        {
-                            existing.Add(rd.GetString(0));
-                        }
+                        existing.Add(rd.GetString(0));
                     }
-                    finally
-                    {
-                        if (rd != null)
-                            await rd.DisposeAsync();
-                    }
-                }
-                finally
-                {
-                    if (cmd != null)
-                        await cmd.DisposeAsync();
                 }
 
                 // A table that reports no columns is treated as absent and created with every
@@ -91,7 +63,7 @@ public sealed class SqlDataStore : IDataStore
                 }
                 else
                 {
-                    foreach (ColumnDef col in t.Columns.Where(i => !existing.Contains(i.Name)))
+                    foreach (var col in t.Columns.Where(i => !existing.Contains(i.Name)))
                     {
                         await ExecAsync(c, dialect.AddColumn(name, col), ct);
                         changes.Add($"Kolom '{col.Name}' ditambahkan ke tabel '{name}'.");
@@ -109,7 +81,7 @@ public sealed class SqlDataStore : IDataStore
         {
             var name = settings.TableName(table);
             var search = !string.IsNullOrWhiteSpace(o.Search);
-            (DateTime, DateTime)? range = table.Column(o.DateColumn) != null
+            var range = table.Column(o.DateColumn) != null
                 ? Periods.Range(o.Period, DateTime.Now)
                 : null;
             List<(string, object?)> ps = [];
@@ -121,51 +93,29 @@ public sealed class SqlDataStore : IDataStore
             // or empty name means no date filter.
             if (range.HasValue)
             {
-                ps.Add(("from", DateParam(range.Value.Item1)));
-                ps.Add(("to", DateParam(range.Value.Item2)));
+                ps.Add(("from", DateParam(range.Value.From)));
+                ps.Add(("to", DateParam(range.Value.To)));
             }
-
-            var psArr = ps.ToArray();
 
             // Count and select share the same filter flags and parameters, so Total counts every
             // matching row while Rows holds one page of them.
-            var cmd = Cmd(c, dialect.Count(name, table, search, o.DateColumn, range.HasValue), psArr);
             int total;
-            try
+            await using (var cmd = Cmd(c, dialect.Count(name, table, search, o.DateColumn, range.HasValue), ps.ToArray()))
             {
                 total = Convert.ToInt32(await cmd.ExecuteScalarAsync(ct), CultureInfo.InvariantCulture);
-            }
-            finally
-            {
-                if (cmd != null)
-                    await cmd.DisposeAsync();
             }
 
             List<Record> rows = [];
             // Take is clamped to 1..5000 and skip to at least 0. For example, Take 0 becomes 1,
             // Take 9000 becomes 5000, and Skip -20 becomes 0.
             var all = ps.Append(("take", Math.Clamp(o.Take, 1, 5000))).Append(("skip", Math.Max(0, o.Skip))).ToArray();
-            cmd = Cmd(c, dialect.Select(name, table, search, o.DateColumn, range.HasValue, null, false), all);
-            try
+            await using (var cmd = Cmd(c, dialect.Select(name, table, search, o.DateColumn, range.HasValue, null, false), all))
+            await using (var rd = await cmd.ExecuteReaderAsync(ct))
             {
-                var rd = await cmd.ExecuteReaderAsync(ct);
-                try
+                while (await rd.ReadAsync(ct))
                 {
-                    while (await rd.ReadAsync(ct))
-                    {
-                        rows.Add(Read(rd, table));
-                    }
+                    rows.Add(Read(rd, table));
                 }
-                finally
-                {
-                    if (rd != null)
-                        await rd.DisposeAsync();
-                }
-            }
-            finally
-            {
-                if (cmd != null)
-                    await cmd.DisposeAsync();
             }
 
             return (rows, total);
@@ -176,26 +126,9 @@ public sealed class SqlDataStore : IDataStore
     {
         return RunAsync(async c =>
         {
-            var cmd = Cmd(c, dialect.FindById(settings.TableName(table), table), ("id", id));
-            try
-            {
-                var rd = await cmd.ExecuteReaderAsync(ct);
-                try
-                {
-                    var o = await rd.ReadAsync(ct);
-                    return o ? Read(rd, table) : null;
-                }
-                finally
-                {
-                    if (rd != null)
-                        await rd.DisposeAsync();
-                }
-            }
-            finally
-            {
-                if (cmd != null)
-                    await cmd.DisposeAsync();
-            }
+            await using var cmd = Cmd(c, dialect.FindById(settings.TableName(table), table), ("id", id));
+            await using var rd = await cmd.ExecuteReaderAsync(ct);
+            return await rd.ReadAsync(ct) ? Read(rd, table) : null;
         }, "Gagal memuat data", ct);
     }
 
@@ -204,20 +137,9 @@ public sealed class SqlDataStore : IDataStore
         return RunAsync(async c =>
         {
             var cols = table.Columns.Where(col => record.ContainsKey(col.Name)).ToList();
-            var cmd = Cmd(c, dialect.Insert(settings.TableName(table), cols.Select(x => x.Name).ToList()), Params(cols, record));
-            object r;
-            try
-            {
-                // The insert SQL must return the new id as a scalar, which is converted to long.
-                r = (await cmd.ExecuteScalarAsync(ct))!;
-            }
-            finally
-            {
-                if (cmd != null)
-                    await cmd.DisposeAsync();
-            }
-
-            return Convert.ToInt64(r, CultureInfo.InvariantCulture);
+            await using var cmd = Cmd(c, dialect.Insert(settings.TableName(table), cols.Select(x => x.Name).ToList()), Params(cols, record));
+            // The insert SQL must return the new id as a scalar, which is converted to long.
+            return Convert.ToInt64(await cmd.ExecuteScalarAsync(ct), CultureInfo.InvariantCulture);
         }, "Gagal menyimpan data", ct);
     }
 
@@ -232,20 +154,12 @@ public sealed class SqlDataStore : IDataStore
                 return 0;
             (string Name, object? Value)[] ps = [.. Params(cols, record), ("id", id)];
 
-            var cmd = Cmd(c, dialect.Update(settings.TableName(table), cols.Select(x => x.Name).ToList()), ps);
-            try
-            {
-                // Zero affected rows means the id no longer exists, and that is reported as an
-                // error.
-                if (await cmd.ExecuteNonQueryAsync(ct) == 0)
-                    throw new DataStoreException("Data sudah tidak ada (mungkin dihapus di komputer lain).", null);
-                return 0;
-            }
-            finally
-            {
-                if (cmd != null)
-                    await cmd.DisposeAsync();
-            }
+            await using var cmd = Cmd(c, dialect.Update(settings.TableName(table), cols.Select(x => x.Name).ToList()), ps);
+            // Zero affected rows means the id no longer exists, and that is reported as an
+            // error.
+            if (await cmd.ExecuteNonQueryAsync(ct) == 0)
+                throw new DataStoreException("Data sudah tidak ada (mungkin dihapus di komputer lain).", null);
+            return 0;
         }, "Gagal menyimpan data", ct);
     }
 
@@ -253,17 +167,9 @@ public sealed class SqlDataStore : IDataStore
     {
         return RunAsync(async c =>
         {
-            var cmd = Cmd(c, dialect.Delete(settings.TableName(table)), ("id", id));
-            try
-            {
-                // Deleting an id that does not exist affects zero rows and raises no error.
-                return await cmd.ExecuteNonQueryAsync(ct);
-            }
-            finally
-            {
-                if (cmd != null)
-                    await cmd.DisposeAsync();
-            }
+            await using var cmd = Cmd(c, dialect.Delete(settings.TableName(table)), ("id", id));
+            // Deleting an id that does not exist affects zero rows and raises no error.
+            return await cmd.ExecuteNonQueryAsync(ct);
         }, "Gagal menghapus data", ct);
     }
 
@@ -271,7 +177,7 @@ public sealed class SqlDataStore : IDataStore
     {
         return RunAsync(async c =>
         {
-            (DateTime, DateTime)? range = table.Column(dateColumn) != null ? Periods.Range(period, DateTime.Now) : null;
+            var range = table.Column(dateColumn) != null ? Periods.Range(period, DateTime.Now) : null;
             // Count needs no column. Any other function with an unknown column returns 0 without
             // querying.
             var colName = func == "count" ? null : table.Column(column)?.Name;
@@ -280,38 +186,27 @@ public sealed class SqlDataStore : IDataStore
             (string Name, object? Value)[] ps = range.HasValue
                 ? new (string Name, object? Value)[]
                 {
-                    ("from", DateParam(range.Value.Item1)),
-                    ("to", DateParam(range.Value.Item2))
+                    ("from", DateParam(range.Value.From)),
+                    ("to", DateParam(range.Value.To))
                 }
                 : Array.Empty<(string Name, object? Value)>();
-            var cmd = Cmd(c, dialect.Aggregate(settings.TableName(table), func, colName, dateColumn, range.HasValue), ps);
-            try
-            {
-                var r = await cmd.ExecuteScalarAsync(ct);
-                // A null or DBNull result, such as a sum over no rows, is reported as 0.
-                return r == null || r is System.DBNull ? decimal.Zero : Convert.ToDecimal(r, CultureInfo.InvariantCulture);
-            }
-            finally
-            {
-                if (cmd != null)
-                    await cmd.DisposeAsync();
-            }
+            await using var cmd = Cmd(c, dialect.Aggregate(settings.TableName(table), func, colName, dateColumn, range.HasValue), ps);
+            var r = await cmd.ExecuteScalarAsync(ct);
+            // A null or DBNull result, such as a sum over no rows, is reported as 0.
+            return r == null || r is DBNull ? decimal.Zero : Convert.ToDecimal(r, CultureInfo.InvariantCulture);
         }, "Gagal menghitung ringkasan", ct);
     }
 
     /// <summary>
     /// No connection outlives an operation, so disposal has nothing to release.
     /// </summary>
-    public ValueTask DisposeAsync()
-    {
-        return ValueTask.CompletedTask;
-    }
+    public ValueTask DisposeAsync() => ValueTask.CompletedTask;
 
     private object DateParam(DateTime d)
     {
         // SQLite receives dates as yyyy-MM-dd text with the time of day dropped. The other
         // backends get the DateTime itself.
-        return settings.Kind == "sqlite" ? d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : d;
+        return settings.Kind == DbKinds.Sqlite ? d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : d;
     }
 
     /// <summary>Parameter: p0..n dalam urutan kolom record.</summary>
@@ -323,7 +218,7 @@ public sealed class SqlDataStore : IDataStore
         {
             object? storable = Values.Normalize(col.Type, r[col.Name]);
             // SQLite gets the normalized value converted again into its text storage form.
-            if (settings.Kind == "sqlite")
+            if (settings.Kind == DbKinds.Sqlite)
                 storable = Values.ToStorableText(col.Type, storable);
             return ("p" + i, storable);
         }).ToArray();
@@ -335,7 +230,7 @@ public sealed class SqlDataStore : IDataStore
     /// </summary>
     private static Record Read(DbDataReader rd, DataTableDef table)
     {
-        Record rec = new Record
+        var rec = new Record
         {
             ["id"] = Convert.ToInt64(rd.GetValue(0), CultureInfo.InvariantCulture)
         };
@@ -368,17 +263,8 @@ public sealed class SqlDataStore : IDataStore
 
     private static async Task ExecAsync(DbConnection c, string sql, CancellationToken ct)
     {
-        var cmd = Cmd(c, sql);
-        try
-        {
-            await cmd.ExecuteNonQueryAsync(ct);
-            return;
-        }
-        finally
-        {
-            if (cmd != null)
-                await cmd.DisposeAsync();
-        }
+        await using var cmd = Cmd(c, sql);
+        await cmd.ExecuteNonQueryAsync(ct);
     }
 
     /// <summary>Jalankan operasi dalam koneksi baru; error teknis (jaringan/DBMS) dijadikan DataStoreException bersahabat.</summary>
@@ -403,7 +289,7 @@ public sealed class SqlDataStore : IDataStore
             // Cancellation propagates as is and is never turned into a user-facing message.
             throw;
         }
-        catch (Exception t) when (t is DbException or InvalidOperationException or System.IO.IOException or TimeoutException or ArgumentException)
+        catch (Exception t) when (t is DbException or InvalidOperationException or IOException or TimeoutException or ArgumentException)
         {
             // Only these technical failure types are wrapped, with the what text as prefix. Any
             // other exception reaches the caller unchanged.
