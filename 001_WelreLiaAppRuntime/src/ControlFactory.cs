@@ -377,7 +377,7 @@ public static class ControlFactory
                 new QueryOptions(search?.Text, dateCol, period, take));
             // The selected row's id is read before the rows are cleared so the same record can be
             // reselected after a reload.
-            var keep = ((dg.SelectedItem as DataRowView)?["id"] as long?);
+            var keep = (dg.SelectedItem as DataRowView)?["id"] as long?;
             // While rows are rebuilt and the old selection is restored, SelectionChanged must not
             // call SelectAsync, or each reload would reopen the record.
             selecting = true;
@@ -389,7 +389,7 @@ public static class ControlFactory
                 // long.
                 row["id"] = r.Id ?? 0;
                 foreach (var col in cols)
-                    row[col.Name] = r.GetValueOrDefault(col.Name) ?? (object)DBNull.Value;
+                    row[col.Name] = r.GetValueOrDefault(col.Name) ?? DBNull.Value;
                 data.Rows.Add(row);
             }
             if (keep is long k)

@@ -229,11 +229,11 @@ public static class AppTemplates
         screen.Controls.Add(Ctl("button", 230, y, 94, 40, ("text", "Hapus"), ("action", "delete"), ("style", "danger")));
         // The grid spans from y 72 down to 40 below the buttons' top, but never under 400 high;
         // with y 280 after the fields and spacing that gives 248, so 400 is used.
-        screen.Controls.Add(Ctl("grid", 352, 72, 616, System.Math.Max(400, y + 40 - 72),
+        screen.Controls.Add(Ctl("grid", 352, 72, 616, Math.Max(400, y + 40 - 72),
             ("table", table.Name), ("columns", gridColumns), ("search", "yes")));
         // The screen is at least 640 high, and taller forms get 80 below the buttons' top edge;
         // AppValidator rejects heights over 4000.
-        screen.Height = System.Math.Max(640, y + 80);
+        screen.Height = Math.Max(640, y + 80);
         return screen;
     }
 

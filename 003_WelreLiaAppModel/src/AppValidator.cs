@@ -27,7 +27,7 @@ public static class AppValidator
         if (app.Screens.Count > MaxScreens) errors.Add($"Maksimal {MaxScreens} layar.");
 
         // Tables and their columns.
-        var tableNames = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+        var tableNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         foreach (var t in app.Tables)
         {
             string tLabel = Label(t.Label, t.Name);
@@ -38,7 +38,7 @@ public static class AppValidator
             if (t.Columns.Count == 0) errors.Add($"Tabel '{tLabel}' belum punya kolom.");
             if (t.Columns.Count > MaxColumns) errors.Add($"Tabel '{tLabel}' maksimal {MaxColumns} kolom.");
 
-            var cols = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+            var cols = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var c in t.Columns)
             {
                 string cLabel = Label(c.Label, c.Name);
@@ -67,7 +67,7 @@ public static class AppValidator
         }
 
         // Screens and controls.
-        var screenIds = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+        var screenIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         foreach (var s in app.Screens)
         {
             string sLabel = Label(s.Title, s.Id);

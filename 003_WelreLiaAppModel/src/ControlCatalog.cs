@@ -48,7 +48,7 @@ public static class ControlCatalog
     {
         // An unknown type fails immediately here, so a ControlDef is never created with a type
         // missing from All.
-        var spec = Get(type) ?? throw new System.ArgumentException($"Komponen '{type}' tidak dikenal.");
+        var spec = Get(type) ?? throw new ArgumentException($"Komponen '{type}' tidak dikenal.");
         // Position comes from the caller, while the starting size always comes from the spec, e.g.
         // a "grid" dropped at (10, 20) starts out 560 by 360.
         var def = new ControlDef { Type = type, X = x, Y = y, W = spec.W, H = spec.H };

@@ -1,6 +1,8 @@
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using System.Windows.Media;
 using WelreLia.AppData;
 using WelreLia.AppModel;
 
@@ -11,10 +13,10 @@ public sealed class AppShell : DockPanel
     private readonly AppSchema app;
     private readonly IDataStore store;
     private readonly string baseFolder;
-    private readonly System.Windows.Media.Brush primary;
+    private readonly Brush primary;
     private readonly StackPanel menu = new();
-    private readonly ScrollViewer content = new() { HorizontalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto, VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto };
-    private readonly TextBlock status = new() { Margin = new System.Windows.Thickness(12, 6, 12, 6), TextTrimming = System.Windows.TextTrimming.CharacterEllipsis };
+    private readonly ScrollViewer content = new() { HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+    private readonly TextBlock status = new() { Margin = new Thickness(12, 6, 12, 6), TextTrimming = TextTrimming.CharacterEllipsis };
     private string current = "";
 
     public AppShell(AppSchema app, IDataStore store, string baseFolder)
@@ -25,7 +27,7 @@ public sealed class AppShell : DockPanel
         primary = Ui.Brush(app.Theme.PrimaryColor, Ui.Res("Brand"));
         Background = Ui.Brush(app.Theme.Background, Ui.Res("Bg"));
 
-        var statusBar = new Border { Background = System.Windows.Media.Brushes.White, BorderBrush = Ui.Res("Line"), BorderThickness = new System.Windows.Thickness(0, 1, 0, 0), Child = status };
+        var statusBar = new Border { Background = Brushes.White, BorderBrush = Ui.Res("Line"), BorderThickness = new Thickness(0, 1, 0, 0), Child = status };
         // Docked before the sidebar and content so the status bar spans the full window width; a
         // DockPanel gives earlier children the outer edge.
         DockPanel.SetDock(statusBar, Dock.Bottom);
@@ -35,14 +37,14 @@ public sealed class AppShell : DockPanel
         // menu stays empty and no sidebar is shown.
         if (app.Screens.Count > 1)
         {
-            var sidebar = new DockPanel { Width = 210, Background = System.Windows.Media.Brushes.White };
-            var header = new StackPanel { Margin = new System.Windows.Thickness(16, 18, 16, 14) };
+            var sidebar = new DockPanel { Width = 210, Background = Brushes.White };
+            var header = new StackPanel { Margin = new Thickness(16, 18, 16, 14) };
             header.Children.Add(Ui.Text(app.Theme.Company ?? app.Name, 16, true, Ui.Res("Ink")));
             header.Children.Add(Ui.Text(store.Description, 11, false, Ui.Res("Muted")));
             DockPanel.SetDock(header, Dock.Top);
             sidebar.Children.Add(header);
-            sidebar.Children.Add(new ScrollViewer { Content = menu, VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto });
-            var border = new Border { BorderBrush = Ui.Res("Line"), BorderThickness = new System.Windows.Thickness(0, 0, 1, 0), Child = sidebar };
+            sidebar.Children.Add(new ScrollViewer { Content = menu, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
+            var border = new Border { BorderBrush = Ui.Res("Line"), BorderThickness = new Thickness(0, 0, 1, 0), Child = sidebar };
             DockPanel.SetDock(border, Dock.Left);
             Children.Add(border);
             foreach (var s in app.Screens) menu.Children.Add(MenuButton(s));
@@ -57,28 +59,28 @@ public sealed class AppShell : DockPanel
     /// Falls back to the first screen when the start screen is not found, so an app with no screens
     /// throws here.
     /// </summary>
-    public System.Threading.Tasks.Task StartAsync() => NavigateAsync(app.Screen(app.StartScreen)?.Id ?? app.Screens[0].Id);
+    public Task StartAsync() => NavigateAsync(app.Screen(app.StartScreen)?.Id ?? app.Screens[0].Id);
 
-    private System.Windows.Controls.Button MenuButton(ScreenDef s)
+    private Button MenuButton(ScreenDef s)
     {
-        var row = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
+        var row = new StackPanel { Orientation = Orientation.Horizontal };
         row.Children.Add(Ui.Icon(s.Icon, primary, 18));
-        row.Children.Add(new TextBlock { Text = s.Title, Margin = new System.Windows.Thickness(10, 0, 0, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center });
-        var b = new System.Windows.Controls.Button
+        row.Children.Add(new TextBlock { Text = s.Title, Margin = new Thickness(10, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center });
+        var b = new Button
         {
             Content = row,
             Tag = s.Id,
-            HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left,
-            Margin = new System.Windows.Thickness(10, 2, 10, 2),
-            Padding = new System.Windows.Thickness(12, 9, 12, 9),
-            BorderThickness = new System.Windows.Thickness(0),
-            Background = System.Windows.Media.Brushes.Transparent
+            HorizontalContentAlignment = HorizontalAlignment.Left,
+            Margin = new Thickness(10, 2, 10, 2),
+            Padding = new Thickness(12, 9, 12, 9),
+            BorderThickness = new Thickness(0),
+            Background = Brushes.Transparent
         };
         b.Click += async (_, _) => await NavigateAsync(s.Id);
         return b;
     }
 
-    public async System.Threading.Tasks.Task NavigateAsync(string screenId)
+    public async Task NavigateAsync(string screenId)
     {
         var screen = app.Screen(screenId);
         if (screen is null)
@@ -88,13 +90,13 @@ public sealed class AppShell : DockPanel
         }
 
         current = screen.Id;
-        foreach (var b in menu.Children.OfType<System.Windows.Controls.Button>())
+        foreach (var b in menu.Children.OfType<Button>())
         {
             // Menu buttons are matched by the screen id stored in Tag, ignoring case, so only the
             // current screen's button is highlighted.
-            var active = string.Equals(b.Tag as string, current, System.StringComparison.OrdinalIgnoreCase);
-            b.Background = active ? Ui.Soft(app.Theme.PrimaryColor, .88) : System.Windows.Media.Brushes.Transparent;
-            b.FontWeight = active ? System.Windows.FontWeights.SemiBold : System.Windows.FontWeights.Normal;
+            var active = string.Equals(b.Tag as string, current, StringComparison.OrdinalIgnoreCase);
+            b.Background = active ? Ui.Soft(app.Theme.PrimaryColor, .88) : Brushes.Transparent;
+            b.FontWeight = active ? FontWeights.SemiBold : FontWeights.Normal;
         }
 
         // Each navigation builds a new controller and canvas; the previous canvas is dropped when
@@ -105,12 +107,12 @@ public sealed class AppShell : DockPanel
             Width = screen.Width,
             Height = screen.Height,
             Background = Ui.Brush(screen.Background, Ui.Brush(app.Theme.Background, Ui.Res("Bg"))),
-            HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
-            VerticalAlignment = System.Windows.VerticalAlignment.Top
+            HorizontalAlignment = HorizontalAlignment.Left,
+            VerticalAlignment = VerticalAlignment.Top
         };
         // Keeps the theme font size between 10 and 24, so a theme value of 30 renders at 24 and 6
         // renders at 10.
-        TextElement.SetFontSize(canvas, System.Math.Clamp(app.Theme.FontSize, 10, 24));
+        TextElement.SetFontSize(canvas, Math.Clamp(app.Theme.FontSize, 10, 24));
         foreach (var c in screen.Controls)
         {
             var element = ControlFactory.Create(app, screen, c, controller);
@@ -124,10 +126,10 @@ public sealed class AppShell : DockPanel
         // navigation requests raised during loading reach the shell.
         controller.Status += SetStatus;
         controller.Navigate = NavigateAsync;
-        controller.Exit = () => System.Windows.Window.GetWindow(this)?.Close();
+        controller.Exit = () => Window.GetWindow(this)?.Close();
         controller.Print = () =>
         {
-            var dlg = new System.Windows.Controls.PrintDialog();
+            var dlg = new PrintDialog();
             // Prints the canvas itself, so only the current screen's laid-out controls appear, not
             // the menu or status bar.
             if (dlg.ShowDialog() == true) dlg.PrintVisual(canvas, $"{app.Name} - {screen.Title}");
@@ -147,16 +149,16 @@ public sealed class AppShell : DockPanel
     }
 }
 
-public sealed class AppWindow : System.Windows.Window
+public sealed class AppWindow : Window
 {
     public AppWindow(AppSchema app, IDataStore store, string baseFolder, string? titleSuffix = null)
     {
         Title = $"{app.Theme.Company ?? app.Name}{titleSuffix}";
         // Caps the window at 1360 by 860 and keeps it 40 pixels smaller than the work area on
         // smaller displays.
-        Width = System.Math.Min(1360, System.Windows.SystemParameters.WorkArea.Width - 40);
-        Height = System.Math.Min(860, System.Windows.SystemParameters.WorkArea.Height - 40);
-        WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
+        Width = Math.Min(1360, SystemParameters.WorkArea.Width - 40);
+        Height = Math.Min(860, SystemParameters.WorkArea.Height - 40);
+        WindowStartupLocation = WindowStartupLocation.CenterScreen;
         var shell = new AppShell(app, store, baseFolder);
         Content = shell;
         Loaded += async (_, _) => await shell.StartAsync();
