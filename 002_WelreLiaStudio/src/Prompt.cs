@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using WelreLia.AppRuntime;
-using Btn = WelreLia.AppRuntime.Ui;
 
 namespace WelreLia.Studio;
 
@@ -12,10 +11,10 @@ public static class Prompt
     {
         TextBox box = new() { Text = initial };
         Window win = new() { Title = title, Owner = owner, Width = 380, SizeToContent = SizeToContent.Height, ResizeMode = ResizeMode.NoResize, WindowStartupLocation = WindowStartupLocation.CenterOwner };
-        Button ok = Btn.Btn("OK", (_, _) => win.DialogResult = true, "BtnPrimary");
+        Button ok = Ui.Btn("OK", (_, _) => win.DialogResult = true, "BtnPrimary");
         // Enter confirms through OK, and Escape cancels through Batal.
         ok.IsDefault = true;
-        Button cancel = Btn.Btn("Batal", (_, _) => win.DialogResult = false); cancel.IsCancel = true;
+        Button cancel = Ui.Btn("Batal", (_, _) => win.DialogResult = false); cancel.IsCancel = true;
         StackPanel footer = new() { Orientation = Orientation.Horizontal, HorizontalAlignment = System.Windows.HorizontalAlignment.Right };
         footer.Children.Add(cancel); footer.Children.Add(ok);
         StackPanel panel = new() { Margin = new Thickness(20) };

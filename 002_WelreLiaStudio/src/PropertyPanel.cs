@@ -74,17 +74,17 @@ public sealed class PropertyPanel : StackPanel
             geo.ColumnDefinitions.Add(new ColumnDefinition());
             if (i < 3) geo.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(6) });
         }
-        var fields = new (string, Func<double>, Action<double>)[]
+        var fields = new (string Label, Func<double> Get, Action<double> Set)[]
         {
-            ("X", () => c.X, new Action<double>(v => c.X = Math.Max(0, v))),
-            ("Y", () => c.Y, new Action<double>(v => c.Y = Math.Max(0, v))),
-            ("Lebar", () => c.W, new Action<double>(v => c.W = Math.Max(16, v))),
-            ("Tinggi", () => c.H, new Action<double>(v => c.H = Math.Max(16, v)))
+            ("X", () => c.X, v => c.X = Math.Max(0, v)),
+            ("Y", () => c.Y, v => c.Y = Math.Max(0, v)),
+            ("Lebar", () => c.W, v => c.W = Math.Max(16, v)),
+            ("Tinggi", () => c.H, v => c.H = Math.Max(16, v))
         };
         for (int i = 0; i < fields.Length; i++)
         {
             var f = fields[i];
-            var tb = new TextBox { Text = f.Item2().ToString("0", CultureInfo.InvariantCulture), HorizontalContentAlignment = HorizontalAlignment.Right };
+            var tb = new TextBox { Text = f.Get().ToString("0", CultureInfo.InvariantCulture), HorizontalContentAlignment = HorizontalAlignment.Right };
             Live(tb, t =>
             {
                 // Unparsable text such as "" or "1,5" leaves the control unchanged, so a
@@ -94,11 +94,11 @@ public sealed class PropertyPanel : StackPanel
                     // Values are rounded to whole units before the setter clamps them: X and Y to
                     // at least 0, width and height to at least 16. For example "12.6" becomes 13,
                     // and a width of "5" becomes 16.
-                    f.Item3(Math.Round(v));
+                    f.Set(Math.Round(v));
                     ControlChanged?.Invoke(c);
                 }
             }, rebuildOnBlur: true);
-            var fld = Ui.Field(f.Item1, tb);
+            var fld = Ui.Field(f.Label, tb);
             Grid.SetColumn(fld, i * 2);
             geo.Children.Add(fld);
         }
@@ -176,8 +176,8 @@ public sealed class PropertyPanel : StackPanel
         var hBox = new TextBox { Text = screen.Height.ToString(CultureInfo.InvariantCulture) };
         // Out-of-range sizes are ignored while typing instead of clamped: width must be 320–4000
         // and height 240–4000, so "3" on the way to "320" changes nothing.
-        Live(wBox, v => { if (double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var w) && w >= 320 && w <= 4000) { screen.Width = w; ScreenChanged?.Invoke(); } });
-        Live(hBox, v => { if (double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var h) && h >= 240 && h <= 4000) { screen.Height = h; ScreenChanged?.Invoke(); } });
+        Live(wBox, v => { if (double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var w) && w >= 320 && w <= AppValidator.MaxCanvas) { screen.Width = w; ScreenChanged?.Invoke(); } });
+        Live(hBox, v => { if (double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out var h) && h >= 240 && h <= AppValidator.MaxCanvas) { screen.Height = h; ScreenChanged?.Invoke(); } });
         var a = Ui.Field("Lebar layar", wBox);
         var b = Ui.Field("Tinggi layar", hBox);
         Grid.SetColumn(b, 2);

@@ -154,14 +154,14 @@ public sealed class TablesWindow : Window
     /// </summary>
     private sealed class ColumnRow(TableRow owner) : System.ComponentModel.INotifyPropertyChanged
     {
-        private TableRow lo = owner;
+        private readonly TableRow owner = owner;
         private string label = "", name = "", type = "text";
         /// <summary>
         /// For new columns the technical name follows the label, excluding this column from the
         /// taken names; existing columns keep their name. IsNew must be set before Label in an
         /// initializer, as the callers do, or the name is not generated.
         /// </summary>
-        public string Label { get => label; set { label = value; if (IsNew) { Name = Names.From(value, lo.Columns.Where(c => c != this).Select(c => c.Name), "kolom"); } On(); } }
+        public string Label { get => label; set { label = value; if (IsNew) { Name = Names.From(value, owner.Columns.Where(c => c != this).Select(c => c.Name), "kolom"); } On(); } }
         public string Name { get => name; set { name = value; On(); } }
         public bool IsNew { get; set; }
         public string Type { get => type; set { type = value; On(); } }
