@@ -237,9 +237,8 @@ public sealed class DesignerWindow : Window
             // Cleared before DoDragDrop, which blocks until the drop ends, so moves after that do
             // not start a second drag.
             downAt = null;
-            // The drop target has to read the same format name, "WelreLia.ControlType", carrying
-            // the control type string.
-            DragDrop.DoDragDrop(tile, new DataObject("WelreLia.ControlType", spec.Type), DragDropEffects.Copy);
+            // The drop target reads the same format name, carrying the control type string.
+            DragDrop.DoDragDrop(tile, new DataObject(DesignSurface.DragFormat, spec.Type), DragDropEffects.Copy);
         };
         tile.MouseLeftButtonUp += (_, _) => downAt = null;
         tile.MouseEnter += (_, _) => tile.BorderBrush = Ui.Res("Brand");
@@ -808,13 +807,13 @@ public sealed class DesignerWindow : Window
 
         // Only postgres and mysql connections need a password; an empty one opens the database
         // dialog first, and cancelling it stops the run.
-        var needsPassword = doc.Db.Kind is "postgres" or "mysql";
+        var needsPassword = doc.Db.Kind is DbKinds.Postgres or DbKinds.MySql;
         if ((needsPassword && string.IsNullOrEmpty(doc.Db.Password)) && !await EditDatabaseAsync("Isi password database untuk menjalankan aplikasi."))
         {
             return;
         }
 
-        if ((doc.Db.Kind == "cloud" && !api.IsLoggedIn) && !await login())
+        if ((doc.Db.Kind == DbKinds.Cloud && !api.IsLoggedIn) && !await login())
         {
             return;
         }
@@ -864,7 +863,7 @@ public sealed class DesignerWindow : Window
         }
 
         // Seeding is offered only for SQLite; for every other kind the export has no data.
-        var seed = doc.Db.Kind == "sqlite" && Ui.Confirm(this, "Sertakan data SQLite yang ada sekarang (produk, transaksi, dll.)?\n\nPilih \"No\" untuk aplikasi kosong (mis. dibagikan ke toko lain).", "Ekspor");
+        var seed = doc.Db.Kind == DbKinds.Sqlite && Ui.Confirm(this, "Sertakan data SQLite yang ada sekarang (produk, transaksi, dll.)?\n\nPilih \"No\" untuk aplikasi kosong (mis. dibagikan ke toko lain).", "Ekspor");
         try
         {
             var report = ExportService.Export(App, doc.Db, doc.Folder, dlg.FolderName, seed);

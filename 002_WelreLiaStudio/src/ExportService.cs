@@ -18,7 +18,7 @@ public static class ExportService
         // The exported settings never carry the password; the end user is asked for it when the
         // app first opens.
         dbOut.Password = "";
-        if (db.Kind == "sqlite")
+        if (db.Kind == DbKinds.Sqlite)
         {
             // A relative or empty SQLite path is resolved against the app folder, with "data.db"
             // as the default.
@@ -36,7 +36,7 @@ public static class ExportService
                 note.AppendLine("• Data dimulai kosong (data.db dibuat saat aplikasi pertama dibuka).");
             }
         }
-        else if (db.Kind == "cloud")
+        else if (db.Kind == DbKinds.Cloud)
         {
             note.AppendLine("• Data di WelreLia Cloud: pengguna perlu masuk dengan akun WelreLia.");
         }

@@ -22,7 +22,7 @@ public sealed class StudioDocument
         SyncCloud = syncCloud;
         // Database settings are stored per app Id outside the document file, defaulting to sqlite
         // when none are saved.
-        Db = LocalStore.LoadDb(app.Id) ?? new DbSettings { Kind = "sqlite" };
+        Db = LocalStore.LoadDb(app.Id) ?? new DbSettings { Kind = DbKinds.Sqlite };
     }
 
     public AppSchema App { get; private set; }

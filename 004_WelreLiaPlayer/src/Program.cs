@@ -57,9 +57,8 @@ public static class Program
         // A command-line path wins only if the file exists; otherwise the alphabetically first
         // .welrelia file next to the executable is used, and the picker appears only when neither
         // is found.
-        var preferred = args.FirstOrDefault(File.Exists)
+        var schemaPath = args.FirstOrDefault(File.Exists)
             ?? Directory.GetFiles(baseDir, "*.welrelia").OrderBy(f => f).FirstOrDefault();
-        var schemaPath = preferred;
         if (schemaPath == null)
         {
             var dlg = new OpenFileDialog
@@ -88,7 +87,7 @@ public static class Program
         }
 
         // 2) pengaturan database: lokal → db.json dari Studio → sqlite
-        var db = LocalStore.LoadDb(schema.Id) ?? LocalStore.LoadDbFile(Path.Combine(appFolder, "db.json")) ?? new DbSettings { Kind = "sqlite" };
+        var db = LocalStore.LoadDb(schema.Id) ?? LocalStore.LoadDbFile(Path.Combine(appFolder, "db.json")) ?? new DbSettings { Kind = DbKinds.Sqlite };
 
         // 3) koneksi cloud (kalau aplikasinya cloud)
         var config = LocalStore.LoadConfig();
@@ -116,9 +115,9 @@ public static class Program
             string? problem = null;
             // Server databases without a password skip the connection attempt and go straight to
             // the settings dialog with this message.
-            if ((db.Kind is "postgres" or "mysql") && string.IsNullOrEmpty(db.Password))
+            if ((db.Kind is DbKinds.Postgres or DbKinds.MySql) && string.IsNullOrEmpty(db.Password))
                 problem = "Masukkan password database untuk aplikasi ini.";
-            else if (db.Kind == "cloud" && !api.IsLoggedIn && !await EnsureLoginAsync())
+            else if (db.Kind == DbKinds.Cloud && !api.IsLoggedIn && !await EnsureLoginAsync())
                 return false;
 
             if (problem == null)
@@ -141,7 +140,7 @@ public static class Program
                     // A cloud session that expired is retried after logout rather than shown as a
                     // settings problem; the next pass sees IsLoggedIn false and asks for login
                     // again.
-                    if (db.Kind == "cloud" && dse.InnerException is ApiException api2 && api2.SessionExpired)
+                    if (db.Kind == DbKinds.Cloud && dse.InnerException is ApiException apiError && apiError.SessionExpired)
                     {
                         api.Logout();
                         continue;
