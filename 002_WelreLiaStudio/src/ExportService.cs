@@ -22,7 +22,7 @@ public static class ExportService
         {
             // A relative or empty SQLite path is resolved against the app folder, with "data.db"
             // as the default.
-            var src = Path.IsPathRooted(db.SqlitePath ?? "") ? db.SqlitePath : Path.Combine(appFolder, string.IsNullOrWhiteSpace(db.SqlitePath) ? "data.db" : db.SqlitePath);
+            var src = db.SqliteFile(appFolder);
             // The exported folder always uses a relative "data.db", whatever the source path was,
             // so the folder can be moved as a whole.
             dbOut.SqlitePath = "data.db";

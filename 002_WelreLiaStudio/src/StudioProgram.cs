@@ -24,19 +24,14 @@ public static class StudioProgram
 
         var config = LocalStore.LoadConfig();
         var api = new WelreLiaApi(config.ApiBaseUrl);
-        if (config.ProtectedToken is { } blob && LocalStore.Protector.Unprotect(blob) is { } token)
-            api.UseToken(token, config.FullName);
+        LocalStore.RestoreLogin(config, api);
 
         Task<bool> LoginAsync()
         {
             var login = new LoginWindow(api, LocalStore.LoadConfig().Email, "Masuk untuk menyimpan dan membuka aplikasi di WelreLia Cloud.");
             if (login.ShowDialog() != true) return Task.FromResult(false);
             // Read again: the designer adds recent files to the saved config meanwhile.
-            var saved = LocalStore.LoadConfig();
-            saved.Email = login.Email;
-            saved.FullName = api.FullName;
-            saved.ProtectedToken = login.Remember && api.Token != null ? LocalStore.Protector.Protect(api.Token) : null;
-            LocalStore.SaveConfig(saved);
+            LocalStore.SaveLogin(LocalStore.LoadConfig(), api, login.Email, login.Remember);
             return Task.FromResult(true);
         }
 

@@ -92,19 +92,13 @@ public static class Program
         // 3) koneksi cloud (kalau aplikasinya cloud)
         var config = LocalStore.LoadConfig();
         var api = new WelreLiaApi(config.ApiBaseUrl);
-        if (config.ProtectedToken is { } blob && LocalStore.Protector.Unprotect(blob) is { } token)
-            api.UseToken(token, config.FullName);
+        LocalStore.RestoreLogin(config, api);
 
         async Task<bool> EnsureLoginAsync()
         {
             var login = new LoginWindow(api, config.Email, $"Masuk untuk membuka {schema.Name} (data di WelreLia Cloud).");
             if (login.ShowDialog() != true) return false;
-            config.Email = login.Email;
-            config.FullName = api.FullName;
-            // The token is stored, encrypted, only when the user asked to be remembered; otherwise
-            // any saved token is cleared.
-            config.ProtectedToken = login.Remember && api.Token != null ? LocalStore.Protector.Protect(api.Token) : null;
-            LocalStore.SaveConfig(config);
+            LocalStore.SaveLogin(config, api, login.Email, login.Remember);
             await Task.CompletedTask;
             return true;
         }

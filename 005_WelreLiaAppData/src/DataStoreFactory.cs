@@ -13,8 +13,7 @@ public static class DataStoreFactory
         switch (db.Kind)
         {
             case DbKinds.Sqlite:
-                var file = Path.Combine(appFolder, string.IsNullOrWhiteSpace(db.SqlitePath) ? "data.db" : db.SqlitePath);
-                var sqlite = new SqliteConnectionStringBuilder { DataSource = file }.ToString();
+                var sqlite = new SqliteConnectionStringBuilder { DataSource = db.SqliteFile(appFolder) }.ToString();
                 return new SqlDataStore(db, () => new SqliteConnection(sqlite));
             case DbKinds.Postgres:
                 var pg = new NpgsqlConnectionStringBuilder { Host = db.Host, Database = db.Database, Username = db.User, Password = db.Password };

@@ -28,6 +28,10 @@ public sealed class DbSettings
         _ => Kind,
     };
 
+    /// <summary>Path file SQLite: <see cref="SqlitePath"/> terhadap folder aplikasi, atau data.db di sana.</summary>
+    public string SqliteFile(string appFolder) =>
+        Path.Combine(appFolder, string.IsNullOrWhiteSpace(SqlitePath) ? "data.db" : SqlitePath);
+
     public DbSettings Clone() => (DbSettings)MemberwiseClone();
 
     /// <summary>Nama tabel di database untuk tabel aplikasi.</summary>
